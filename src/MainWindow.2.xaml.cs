@@ -1,0 +1,155 @@
+using Microsoft.Maps.MapControl.WPF;
+using Microsoft.Win32;
+using System;
+using System.Data.SQLite;
+using System.IO;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Interop;
+using System.Windows.Resources;
+using System.Windows.Threading;
+
+namespace DigitalSignage
+{
+    /// <summary>
+    /// Interaction logic for MainWindow.xaml
+    /// </summary>
+    public partial class MainWindow : Window
+    {
+        private void Me_MediaEnded(object sender, RoutedEventArgs e)
+        {
+            MediaElement mediaelement = (MediaElement)sender;
+            if (((String[])mediaelement.Tag)[0] == "10")
+            {
+                ((String[])mediaelement.Tag)[0] = "1";
+                Uri uri = new Uri(((String[])mediaelement.Tag)[Convert.ToInt32(((String[])mediaelement.Tag)[0])], UriKind.Absolute);
+                mediaelement.Source = uri;
+            }
+            else
+            {
+                if (((String[])mediaelement.Tag)[Convert.ToInt32(((String[])mediaelement.Tag)[0]) + 1] != "")
+                {
+                    try
+                    {
+                        Uri uri = new Uri(((String[])mediaelement.Tag)[Convert.ToInt32(((String[])mediaelement.Tag)[0]) + 1], UriKind.Absolute);
+                        mediaelement.Source = uri;
+                    }
+                    catch { }
+
+                    ((String[])mediaelement.Tag)[0] = (Convert.ToInt32(((String[])mediaelement.Tag)[0]) + 1).ToString();
+                }
+                else
+                {
+                    ((String[])mediaelement.Tag)[0] = "1";
+                    Uri uri = new Uri(((String[])mediaelement.Tag)[Convert.ToInt32(((String[])mediaelement.Tag)[0])], UriKind.Absolute);
+                    mediaelement.Source = uri;
+                }
+            }
+
+        }
+
+
+        private string YoutubeEmbedder(string v)
+        {
+            string result = v, embedded;
+            if (result.Contains("list="))
+            {
+                string playlistID = "";
+                bool youtubeLinkShortened = false;
+                for (int i = result.IndexOf("list=") + 5; i < result.Length; i++)
+                {
+                    if (result.Substring(i, 1) == "?" || result.Substring(i, 1) == "&" || result.Substring(i, 1) == "/" || result.Substring(i, 1) == "=")
+                    {
+                        playlistID = result.Substring(result.IndexOf("list=") + 5, i - result.IndexOf("list=") - 5);
+                        youtubeLinkShortened = true;
+                        break;
+                    }
+                }
+                if (!youtubeLinkShortened)
+                    playlistID = result.Substring(result.IndexOf("list=") + 5, result.Length - result.IndexOf("list=") - 5);
+
+
+
+                embedded = "http://www.youtube.com/embed?listType=playlist&list=" + playlistID + "&loop=1";
+            }
+            else
+            {
+                string embed = "embed/";
+                string watch = "watch?v=";
+
+                string videoID = "";
+                bool youtubeLinkShortened = false;
+                for (int i = result.IndexOf("watch?v=") + 8; i < result.Length; i++)
+                {
+                    if (result.Substring(i, 1) == "?" || result.Substring(i, 1) == "&" || result.Substring(i, 1) == "/" || result.Substring(i, 1) == "=")
+                    {
+                        videoID = result.Substring(result.IndexOf("watch?v=") + 8, i - result.IndexOf("watch?v=") - 8);
+                        youtubeLinkShortened = true;
+                        break;
+                    }
+                }
+                if (!youtubeLinkShortened)
+                    videoID = result.Substring(result.IndexOf("watch?v=") + 8, result.Length - result.IndexOf("watch?v=") - 8);
+
+
+
+                embedded = result.Replace(watch, embed) + "?&autoplay=1&loop=1&rel=0&showinfo=0&color=white&iv_load_policy=3&playlist=" + videoID;
+            }
+            return embedded;
+        }
+
+        private void menuSave_Click(object sender, RoutedEventArgs e)
+        {
+            SaveFileWithDialog();
+        }
+
+        private void menuSaveAs_Click(object sender, RoutedEventArgs e)
+        {
+            DirectoryCheck();
+
+            Microsoft.Win32.SaveFileDialog dlg = new Microsoft.Win32.SaveFileDialog();
+            dlg.InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.Personal).ToString() + @"\Eguasoft DSS\Projects";
+
+            bool? result = dlg.ShowDialog();
+            if (result == true)
+            {
+                if (dlg.FileName != "")
+                {
+                    File.Copy(@"setup/db.db", dlg.FileName + ".db", true);
+                    connectionString = dlg.FileName + ".db";
+                    txtFileName.Text = connectionString;
+                    SaveFile();
+                }
+            }
+        }
+
+        private void SaveFileWithDialog()
+        {
+            if (txtFileName.Text == "")
+            {
+                DirectoryCheck();
+
+                Microsoft.Win32.SaveFileDialog dlg = new Microsoft.Win32.SaveFileDialog();
+                dlg.InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + @"\Eguasoft DSS\Projects";
+
+                bool? result = dlg.ShowDialog();
+                if (result == true)
+                {
+                    if (dlg.FileName != "")
+                    {
+                        File.Copy(@"setup/db.db", dlg.FileName + ".db", true);
+                        connectionString = dlg.FileName + ".db";
+                        txtFileName.Text = connectionString;
+                        SaveFile();
+                    }
+                }
+            }
+            else
+            {
+                connectionString = txtFileName.Text;
+
+                SaveFile();
+            }
+        }
+    }
+}
