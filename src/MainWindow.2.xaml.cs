@@ -108,7 +108,7 @@ namespace DigitalSignage
             DirectoryCheck();
 
             Microsoft.Win32.SaveFileDialog dlg = new Microsoft.Win32.SaveFileDialog();
-            dlg.InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.Personal).ToString() + @"\Eguasoft DSS\Projects";
+            dlg.InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.Personal).ToString() + @"\Evvidex DSS\Projects";
 
             bool? result = dlg.ShowDialog();
             if (result == true)
@@ -130,7 +130,7 @@ namespace DigitalSignage
                 DirectoryCheck();
 
                 Microsoft.Win32.SaveFileDialog dlg = new Microsoft.Win32.SaveFileDialog();
-                dlg.InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + @"\Eguasoft DSS\Projects";
+                dlg.InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + @"\Evvidex DSS\Projects";
 
                 bool? result = dlg.ShowDialog();
                 if (result == true)

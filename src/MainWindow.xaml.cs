@@ -7,9 +7,11 @@ using System.Data.Common;
 using System.Data.SQLite;
 using System.Drawing.Imaging;
 using System.IO.Compression;
+using System.Linq;
 using System.Media;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
+using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using System.Windows;
 using System.Windows.Controls;
@@ -28,6 +30,74 @@ namespace DigitalSignage {
     /// Interaction logic for MainWindow.xaml
     /// </summary>
     public partial class MainWindow : Window {
+        //selected item: 0 textBlock, 1 image, 2 wrapPanel, 3 rect, 4 border (webPage, youtube, video), 5 map
+        private TextBlock textBlock;
+        private Image image;
+        private WrapPanel wrapPanel;
+        private Rectangle rect;
+        private Border border;
+        private Map map;
+        private int lastClickedItem;
+        //state
+        private string activePageTag = "1";
+        private int lastItemID;
+        private string connectionString = "";
+        private int changePagesInterval1 = 10, changePagesInterval2 = 10, changePagesInterval3 = 10, changePagesInterval4 = 10, changePagesInterval5 = 10;
+        private int changePagesInterval = 10, changePageTick;
+        private bool playing, windowsLoaded;
+        private int threeSecsTick, fiveSecsTick, timerRegister;
+        private bool geoDragging, browserFixed, inputTextFull, setRectangleToText, itemResizing;
+        public static string incomingInput = ""; //written by the display mode input box and by the input window
+        private double draggingCorrectionX, draggingCorrectionY;
+        private bool cboxFontActivate, cboxFlashingActivate, cboxImageSequenceActivate;
+        private bool registration;
+        private int loginEntry;
+        private const int activationKey1 = 4721, activationKey2 = 3169, activationKey3 = 5387, activationKey4 = 2604;
+        private static Random random = new Random();
+        private System.Windows.Forms.ColorDialog ColorDialog = new System.Windows.Forms.ColorDialog();
+        private System.Windows.Forms.Timer TimerOneMiliSecond = new System.Windows.Forms.Timer(); //display mode
+
+        [Flags]
+        private enum EXECUTION_STATE : uint {
+            ES_DISPLAY_REQUIRED = 0x00000002,
+            ES_CONTINUOUS = 0x80000000
+        }
+
+        [DllImport("kernel32.dll", SetLastError = true)]
+        private static extern EXECUTION_STATE SetThreadExecutionState(EXECUTION_STATE esFlags);
+
+        public MainWindow() {
+            InitializeComponent();
+            DirectoryCheck();
+            for (int i = 1; i <= 10; i++) {
+                cboxFlashingTextInterval.Items.Add(i.ToString());
+                cboxImageSequenceInterval.Items.Add(i.ToString());
+                cboxSlideSpeed.Items.Add(i.ToString());
+            }
+            foreach (FontFamily fontFamily in Fonts.SystemFontFamilies.OrderBy(f => f.Source)) {
+                cboxFont.Items.Add(fontFamily.Source);
+            }
+            TimerOneMiliSecond.Interval = 1;
+        }
+
+        private void Window_Loaded(object sender, RoutedEventArgs e) {
+            windowsLoaded = true;
+        }
+
+        //folders that the project, sample and image dialogs open and copy into
+        private void DirectoryCheck() {
+            string documents = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + @"\Evvidex DSS";
+            System.IO.Directory.CreateDirectory(documents + @"\Projects");
+            System.IO.Directory.CreateDirectory(documents + @"\Samples");
+            System.IO.Directory.CreateDirectory(documents + @"\Images");
+        }
+
+        private void item_MouseDown(object sender, MouseButtonEventArgs e) {
+        }
+
+        private void item_MouseUp(object sender, MouseButtonEventArgs e) {
+        }
+
         private void addImageSequence_Click(object sender, RoutedEventArgs e) {
             Image newImage = new Image();
             lastItemID++;
