@@ -46,7 +46,7 @@ namespace DigitalSignage {
         private int changePagesInterval = 10, changePageTick;
         private bool playing, windowsLoaded;
         private int threeSecsTick, fiveSecsTick, timerRegister;
-        private bool geoDragging, browserFixed, inputTextFull, setRectangleToText, itemResizing;
+        private bool geoDragging, browserFixed, inputTextFull, setRectangleToText, itemResizing, itemMoving;
         public static string incomingInput = ""; //written by the display mode input box and by the input window
         private double draggingCorrectionX, draggingCorrectionY;
         private bool cboxFontActivate, cboxFlashingActivate, cboxImageSequenceActivate;
@@ -78,6 +78,10 @@ namespace DigitalSignage {
                 cboxFont.Items.Add(fontFamily.Source);
             }
             TimerOneMiliSecond.Interval = 1;
+            DispatcherTimer designerTimer = new DispatcherTimer();
+            designerTimer.Interval = TimeSpan.FromSeconds(1);
+            designerTimer.Tick += new EventHandler(designerTimer_Tick);
+            designerTimer.Start();
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e) {
@@ -92,10 +96,184 @@ namespace DigitalSignage {
             System.IO.Directory.CreateDirectory(documents + @"\Images");
         }
 
+        //select the item, show its property panels and start moving it
         private void item_MouseDown(object sender, MouseButtonEventArgs e) {
+            if (playing) return;
+            FrameworkElement item = (FrameworkElement)sender;
+            TextBlock itemText = sender as TextBlock;
+            if (sender is WrapPanel) itemText = (TextBlock)((WrapPanel)sender).Children[0];
+            //check boxes are filled against a spare text, as their handlers write into the selected text
+            if (itemText != null) {
+                textBlock = new TextBlock();
+                textBlock.Uid = "text";
+                textBlock.Tag = new String[3];
+                lastClickedItem = 0;
+                chkBindGroup.IsChecked = ((String[])itemText.Tag)[1] == "True";
+                chkTimeShortFormat.IsChecked = ((String[])itemText.Tag)[1] == "Short";
+                chkTimeLongFormat.IsChecked = ((String[])itemText.Tag)[1] == "Long";
+                chkTimeDateFormat.IsChecked = ((String[])itemText.Tag)[1] == "Date";
+                txtBindFile.Text = ((String[])itemText.Tag)[2];
+            }
+            cboxFontActivate = false;
+            cboxFlashingActivate = false;
+            cboxImageSequenceActivate = false;
+            cboxSlideSpeedActivate = false;
+            CollapseAllPropPanels();
+            if (sender is TextBlock) {
+                textBlock = (TextBlock)sender;
+                lastClickedItem = 0;
+            }
+            if (sender is Image) {
+                image = (Image)sender;
+                lastClickedItem = 1;
+            }
+            if (sender is WrapPanel) {
+                wrapPanel = (WrapPanel)sender;
+                lastClickedItem = 2;
+            }
+            if (sender is Rectangle) {
+                rect = (Rectangle)sender;
+                lastClickedItem = 3;
+            }
+            if (sender is Border) {
+                border = (Border)sender;
+                lastClickedItem = 4;
+            }
+            if (sender is Map) {
+                map = (Map)sender;
+                lastClickedItem = 5;
+            }
+            //panels of every item
+            pnlPropType.Visibility = Visibility.Visible;
+            pnlPropPosition.Visibility = Visibility.Visible;
+            pnlPropDeleteItem.Visibility = Visibility.Visible;
+            txtPropPositionX.Text = item.Margin.Left.ToString();
+            txtPropPositionY.Text = item.Margin.Top.ToString();
+            if (lastClickedItem <= 3) {
+                pnlPropZIndex.Visibility = Visibility.Visible;
+                txtTextPropZIndex.Text = item.GetValue(Panel.ZIndexProperty).ToString();
+            }
+            if (lastClickedItem >= 1) {
+                pnlPropSize.Visibility = Visibility.Visible;
+                txtPropSizeW.Text = item.Width.ToString();
+                txtPropSizeH.Text = item.Height.ToString();
+            }
+            //texts
+            if (itemText != null) {
+                pnlPropFont.Visibility = Visibility.Visible;
+                pnlPropFontFamily.Visibility = Visibility.Visible;
+                pnlPropBackColor.Visibility = Visibility.Visible;
+                pnlPropForeColor.Visibility = Visibility.Visible;
+                txtTextPropSetFontSize.Text = itemText.FontSize.ToString();
+                cboxFont.SelectedValue = itemText.FontFamily.Source;
+                if (itemText.Uid == "text" || lastClickedItem == 2) pnlPropBindText.Visibility = Visibility.Visible;
+                if (itemText.Uid == "text") pnlPropTime.Visibility = Visibility.Visible;
+                if (itemText.Uid == "inputText") pnlPropInputText.Visibility = Visibility.Visible;
+                if (itemText.Uid == "text" || itemText.Uid == "inputText") {
+                    pnlPropText.Visibility = Visibility.Visible;
+                    txtTextPropEditText.Text = itemText.Text;
+                }
+                if (lastClickedItem == 2) {
+                    pnlPropTextMulti.Visibility = Visibility.Visible;
+                    txtTextPropEditTextMulti.Text = itemText.Text;
+                }
+                if (itemText.Uid == "sliding") {
+                    pnlPropSlideSpeed.Visibility = Visibility.Visible;
+                    cboxSlideSpeed.SelectedValue = ((String[])itemText.Tag)[0];
+                }
+                if (itemText.Uid == "multiLineText") pnlPropTextStyle.Visibility = Visibility.Visible;
+                if (itemText.Uid == "flashing") {
+                    pnlPropMulti.Visibility = Visibility.Visible;
+                    lstFlashing.Items.Clear();
+                    for (int i = 3; i <= 12; i++) {
+                        if (((String[])itemText.Tag)[i] != "") lstFlashing.Items.Add(((String[])itemText.Tag)[i]);
+                    }
+                    cboxFlashingTextInterval.SelectedValue = ((String[])itemText.Tag)[0];
+                }
+            }
+            //images, rectangles, web pages, videos and maps
+            if (item.Uid == "image") pnlPropImage.Visibility = Visibility.Visible;
+            if (item.Uid == "imageSequence" || item.Uid == "video") {
+                pnlPropImageSequence.Visibility = Visibility.Visible;
+                String[] list = item.Uid == "video" ? (String[])((FrameworkElement)border.Child).Tag : (String[])image.Tag;
+                int first = item.Uid == "video" ? 1 : 3;
+                lstImageSequence.Items.Clear();
+                for (int i = first; i < first + 10; i++) {
+                    if (list[i] != "") lstImageSequence.Items.Add(list[i]);
+                }
+            }
+            if (item.Uid == "imageSequence") {
+                pnlPropImageSeqChange.Visibility = Visibility.Visible;
+                cboxImageSequenceInterval.SelectedValue = ((String[])image.Tag)[0];
+            }
+            if (item.Uid == "video") pnlPropVideoPreview.Visibility = Visibility.Visible;
+            if (lastClickedItem == 3 || lastClickedItem == 4) pnlPropStroke.Visibility = Visibility.Visible;
+            if (lastClickedItem == 3) pnlPropBackColor.Visibility = Visibility.Visible;
+            if (item.Uid == "webPage" || item.Uid == "youtube") {
+                pnlPropWebPage.Visibility = Visibility.Visible;
+                txtWebSite.Text = ((String[])((FrameworkElement)border.Child).Tag)[0];
+                chkRefreshWebSite.IsChecked = ((String[])((FrameworkElement)border.Child).Tag)[1] == "True";
+            }
+            if (item.Uid == "youtube") pnlPropYoutubeInfo.Visibility = Visibility.Visible;
+            if (item.Uid == "map") pnlPropMap.Visibility = Visibility.Visible;
+            //selection rectangle, and the resize button for items that have a size
+            rectangle.Margin = new Thickness(item.Margin.Left, item.Margin.Top, item.Margin.Right, item.Margin.Bottom);
+            rectangle.Width = item.ActualWidth;
+            rectangle.Height = item.ActualHeight;
+            rectangle.Visibility = Visibility.Visible;
+            if (lastClickedItem >= 1) {
+                buttonResize.Margin = new Thickness(rectangle.Margin.Left + rectangle.Width - 10, rectangle.Margin.Top + rectangle.Height - 10, rectangle.Margin.Right, rectangle.Margin.Bottom);
+                buttonResize.Visibility = Visibility.Visible;
+            }
+            //a dragged map keeps the mouse to itself
+            if (!(lastClickedItem == 5 && geoDragging)) {
+                itemMoving = true;
+                draggingCorrectionX = e.GetPosition(pnlMain).X - item.Margin.Left;
+                draggingCorrectionY = e.GetPosition(pnlMain).Y - item.Margin.Top;
+            }
         }
 
+        //also the window's mouse-up: ends moving and resizing
         private void item_MouseUp(object sender, MouseButtonEventArgs e) {
+            if (itemMoving || itemResizing) {
+                txtPropPositionX.Text = SelectedItem().Margin.Left.ToString();
+                txtPropPositionY.Text = SelectedItem().Margin.Top.ToString();
+                txtPropSizeW.Text = SelectedItem().Width.ToString();
+                txtPropSizeH.Text = SelectedItem().Height.ToString();
+            }
+            itemMoving = false;
+            itemResizing = false;
+        }
+
+        private void pnlMain_MouseMove(object sender, MouseEventArgs e) {
+            if (itemMoving) {
+                SelectedItem().Margin = new Thickness(e.GetPosition(pnlMain).X - draggingCorrectionX, e.GetPosition(pnlMain).Y - draggingCorrectionY, 0, 0);
+                rectangle.Margin = SelectedItem().Margin;
+                buttonResize.Margin = new Thickness(rectangle.Margin.Left + rectangle.Width - 10, rectangle.Margin.Top + rectangle.Height - 10, rectangle.Margin.Right, rectangle.Margin.Bottom);
+            }
+            if (itemResizing) {
+                rectangle.Width = Math.Max(30, e.GetPosition(pnlMain).X - draggingCorrectionX + 10 - rectangle.Margin.Left);
+                rectangle.Height = Math.Max(30, e.GetPosition(pnlMain).Y - draggingCorrectionY + 10 - rectangle.Margin.Top);
+                SelectedItem().Width = rectangle.Width;
+                SelectedItem().Height = rectangle.Height;
+                buttonResize.Margin = new Thickness(rectangle.Margin.Left + rectangle.Width - 10, rectangle.Margin.Top + rectangle.Height - 10, rectangle.Margin.Right, rectangle.Margin.Bottom);
+            }
+        }
+
+        private FrameworkElement SelectedItem() {
+            FrameworkElement[] items = { textBlock, image, wrapPanel, rect, border, map };
+            return items[lastClickedItem];
+        }
+
+        //designer timer: hides the web items' info after three seconds, fits the selection to a text's new size
+        private void designerTimer_Tick(object sender, EventArgs e) {
+            threeSecsTick++;
+            if (threeSecsTick >= 3) txtBorderInfo.Visibility = Visibility.Hidden;
+            if (setRectangleToText) {
+                setRectangleToText = false;
+                rectangle.Width = textBlock.ActualWidth;
+                rectangle.Height = textBlock.ActualHeight;
+            }
         }
 
         private void addImageSequence_Click(object sender, RoutedEventArgs e) {
