@@ -20,6 +20,7 @@ namespace DigitalSignage
 
     public partial class MainWindow : Window
     {
+        private int lastSecond; //second of the clock that the play timer counted last
 
 
         #region btnBringToFront_Click [private void]
@@ -405,6 +406,143 @@ namespace DigitalSignage
                     bd.Visibility = Visibility.Hidden;
                 }
             }
+        }
+        #endregion
+
+        #region TimerOneMiliSecond_Tick [private void]
+        //Display mode: sliding texts move and changed items fade in every tick, the rest changes every second
+        private void TimerOneMiliSecond_Tick(object sender, EventArgs e)
+        {
+            if (!playing)
+                return;
+            foreach (Grid grid in FindVisualChildren<Grid>(pnlPages))
+            {
+                foreach (WrapPanel wp in FindVisualChildren<WrapPanel>(grid))
+                {
+                    foreach (TextBlock tb in FindVisualChildren<TextBlock>(wp))
+                    {
+                        if (tb.Uid == "sliding")
+                        {
+                            //Tag[0] slide speed; a text that has left the panel comes in again from its right edge
+                            double left = tb.Margin.Left - Convert.ToDouble(((string[])tb.Tag)[0]);
+                            if (left + tb.ActualWidth < 0)
+                                left = wp.ActualWidth;
+                            tb.Margin = new Thickness(left, tb.Margin.Top, tb.Margin.Right, tb.Margin.Bottom);
+                        }
+                    }
+                }
+                foreach (FrameworkElement fe in FindVisualChildren<FrameworkElement>(grid))
+                {
+                    if ((fe.Uid == "flashing" || fe.Uid == "imageSequence") && fe.Opacity < 1)
+                        fe.Opacity += 0.02;
+                }
+            }
+            if (DateTime.Now.Second == lastSecond)
+                return;
+            lastSecond = DateTime.Now.Second;
+            timerRegister++;
+            fiveSecsTick++;
+            if (timerRegister == 5)
+                MessageClose();
+            foreach (Grid grid in FindVisualChildren<Grid>(pnlPages))
+            {
+                foreach (TextBlock tb in FindVisualChildren<TextBlock>(grid))
+                {
+                    string[] tag = (string[])tb.Tag;
+                    if (tb.Uid == "flashing")
+                    {
+                        string line = NextLine(tag);
+                        if (line != "")
+                        {
+                            tb.Text = line;
+                            tb.Opacity = 0;
+                        }
+                    }
+                    if (tb.Uid == "inputText" && incomingInput != "")
+                        tb.Text = incomingInput;
+                    if (tag[1] == "Short")
+                        tb.Text = DateTime.Now.ToShortTimeString();
+                    if (tag[1] == "Long")
+                        tb.Text = DateTime.Now.ToLongTimeString();
+                    if (tag[1] == "Date")
+                        tb.Text = DateTime.Now.ToLongDateString();
+                    if (tag[1] == "True" && fiveSecsTick >= 5)
+                    {
+                        try
+                        {
+                            tb.Text = File.ReadAllText(tag[2]);
+                        }
+                        catch { }
+                    }
+                }
+                foreach (Image imc in FindVisualChildren<Image>(grid))
+                {
+                    if (imc.Uid == "imageSequence")
+                    {
+                        string line = NextLine((string[])imc.Tag);
+                        if (line != "")
+                        {
+                            try
+                            {
+                                BitmapImage bitmapImage = new BitmapImage();
+                                bitmapImage.BeginInit();
+                                bitmapImage.CacheOption = BitmapCacheOption.OnLoad;
+                                bitmapImage.CreateOptions = BitmapCreateOptions.IgnoreImageCache;
+                                bitmapImage.UriSource = new Uri(line, UriKind.Absolute);
+                                bitmapImage.EndInit();
+                                imc.Source = bitmapImage;
+                                imc.Opacity = 0;
+                            }
+                            catch { }
+                        }
+                    }
+                }
+                if (timerRegister % 60 == 0)
+                {
+                    foreach (WebBrowser wb in FindVisualChildren<WebBrowser>(grid))
+                    {
+                        if (((string[])wb.Tag)[1] == "True")
+                            wb.Refresh();
+                    }
+                }
+            }
+            if (fiveSecsTick >= 5)
+                fiveSecsTick = 0;
+            if (chkChangePages.IsChecked == true)
+            {
+                changePageTick++;
+                if (changePageTick >= changePagesInterval)
+                {
+                    //next enabled page, after the last page 1
+                    Button[] pageButtons = { btnPage1, btnPage2, btnPage3, btnPage4, btnPage5 };
+                    int[] pageIntervals = { changePagesInterval1, changePagesInterval2, changePagesInterval3, changePagesInterval4, changePagesInterval5 };
+                    int page = Convert.ToInt32(activePageTag) % 5;
+                    while (page != 0 && !pageButtons[page].IsEnabled)
+                        page = (page + 1) % 5;
+                    pageButtons[page].RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+                    changePagesInterval = pageIntervals[page];
+                    changePageTick = 0;
+                }
+            }
+        }
+
+        //Flashing texts and image sequences: Tag[0] interval in seconds, Tag[1] count, Tag[2] number n of the line at Tag[2 + n]
+        //Counts a second down; when the count runs out gives the next line (after the last, line 1), else ""
+        private static string NextLine(string[] tag)
+        {
+            int count = Convert.ToInt32(tag[1]) - 1;
+            string line = "";
+            if (count <= 0)
+            {
+                count = Convert.ToInt32(tag[0]);
+                int n = Convert.ToInt32(tag[2]) + 1;
+                if (n > 10 || tag[2 + n] == "")
+                    n = 1;
+                tag[2] = n.ToString();
+                line = tag[2 + n];
+            }
+            tag[1] = count.ToString();
+            return line;
         }
         #endregion
 

@@ -78,6 +78,7 @@ namespace DigitalSignage {
                 cboxFont.Items.Add(fontFamily.Source);
             }
             TimerOneMiliSecond.Interval = 1;
+            TimerOneMiliSecond.Tick += new EventHandler(TimerOneMiliSecond_Tick);
             DispatcherTimer designerTimer = new DispatcherTimer();
             designerTimer.Interval = TimeSpan.FromSeconds(1);
             designerTimer.Tick += new EventHandler(designerTimer_Tick);
