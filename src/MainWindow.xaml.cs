@@ -311,6 +311,111 @@ namespace DigitalSignage {
             }
         }
 
+        private void addText_Click(object sender, RoutedEventArgs e) {
+            AddText("text", "Text");
+        }
+
+        private void addInputText_Click(object sender, RoutedEventArgs e) {
+            if (inputTextFull) {
+                pnlMessage.Visibility = Visibility.Visible;
+                pnlMain.IsEnabled = false;
+                pnlMain.Opacity = 0.7;
+                txtMessage.Text = "A project holds one input text, and this project has it.";
+                foreach (Grid pageChild in FindVisualChildren<Grid>(pnlPages)) {
+                    foreach (Border border in FindVisualChildren<Border>(pageChild)) {
+                        border.Visibility = Visibility.Hidden;
+                    }
+                }
+            } else {
+                AddText("inputText", "Input Text");
+                inputTextFull = true;
+            }
+        }
+
+        private void AddText(string uid, string text) {
+            TextBlock newTextBlock = new TextBlock();
+            lastItemID++;
+            newTextBlock.Name = "item" + lastItemID.ToString();
+            newTextBlock.Text = text;
+            newTextBlock.Uid = uid;
+            //Tag: 1-bind (True/False) or time format, 2-bind file
+            newTextBlock.Tag = new String[3];
+            ((String[])newTextBlock.Tag)[1] = "False";
+            ((String[])newTextBlock.Tag)[2] = "";
+            newTextBlock.Background = Brushes.Transparent;
+            newTextBlock.Foreground = Brushes.Black;
+            newTextBlock.FontSize = 72;
+            newTextBlock.FontFamily = new FontFamily("Arial");
+            newTextBlock.VerticalAlignment = VerticalAlignment.Top;
+            newTextBlock.HorizontalAlignment = HorizontalAlignment.Left;
+            newTextBlock.MouseDown += new MouseButtonEventHandler(item_MouseDown);
+            newTextBlock.MouseUp += new MouseButtonEventHandler(item_MouseUp);
+            foreach (Grid pageChild in FindVisualChildren<Grid>(pnlPages)) {
+                if ((pageChild.Tag != null)) {
+                    if ((pageChild.Tag.ToString() == activePageTag)) pageChild.Children.Add(newTextBlock);
+                }
+            }
+        }
+
+        private void addMultiLineText_Click(object sender, RoutedEventArgs e) {
+            WrapPanel newMultiLineTextBlock = new WrapPanel();
+            lastItemID++;
+            newMultiLineTextBlock.Name = "item" + lastItemID.ToString();
+            newMultiLineTextBlock.VerticalAlignment = VerticalAlignment.Top;
+            newMultiLineTextBlock.HorizontalAlignment = HorizontalAlignment.Left;
+            newMultiLineTextBlock.Width = 400;
+            newMultiLineTextBlock.Height = 200;
+            newMultiLineTextBlock.ClipToBounds = true;
+            newMultiLineTextBlock.Background = Brushes.Transparent;
+            foreach (Grid pageChild in FindVisualChildren<Grid>(pnlPages)) {
+                if ((pageChild.Tag != null)) {
+                    if ((pageChild.Tag.ToString() == activePageTag)) pageChild.Children.Add(newMultiLineTextBlock);
+                }
+            }
+            newMultiLineTextBlock.MouseDown += new MouseButtonEventHandler(item_MouseDown);
+            newMultiLineTextBlock.MouseUp += new MouseButtonEventHandler(item_MouseUp);
+            //Create the child
+            TextBlock newTextBlock = new TextBlock();
+            newTextBlock.Text = "Multi-line Text Box";
+            newTextBlock.FontSize = 36;
+            newTextBlock.Foreground = Brushes.Black;
+            newTextBlock.TextWrapping = TextWrapping.Wrap;
+            //Tag: 0-speed, 1-bind, 2-bind file, 3-italic, 4-underline, 5-alignment
+            newTextBlock.Tag = new String[6];
+            ((String[])newTextBlock.Tag)[0] = "";
+            ((String[])newTextBlock.Tag)[1] = "False";
+            for (int i = 2; i <= 5; i++) {
+                ((String[])newTextBlock.Tag)[i] = "";
+            }
+            newTextBlock.Uid = "multiLineText";
+            newTextBlock.FontFamily = new FontFamily("Arial");
+            newMultiLineTextBlock.Children.Add(newTextBlock);
+        }
+
+        private void addImage_Click(object sender, RoutedEventArgs e) {
+            Image newImage = new Image();
+            lastItemID++;
+            newImage.Name = "item" + lastItemID.ToString();
+            newImage.Uid = "image";
+            newImage.VerticalAlignment = VerticalAlignment.Top;
+            newImage.HorizontalAlignment = HorizontalAlignment.Left;
+            newImage.Width = 100;
+            newImage.Height = 100;
+            newImage.MouseDown += new MouseButtonEventHandler(item_MouseDown);
+            newImage.MouseUp += new MouseButtonEventHandler(item_MouseUp);
+            //the placeholder by its absolute uri, which SaveFile stores and LoadFile reads back
+            var bitmap = new BitmapImage();
+            bitmap.BeginInit();
+            bitmap.UriSource = new Uri("pack://application:,,,/Images/evvidex_full.png", UriKind.Absolute);
+            bitmap.EndInit();
+            newImage.Source = bitmap;
+            foreach (Grid pageChild in FindVisualChildren<Grid>(pnlPages)) {
+                if ((pageChild.Tag != null)) {
+                    if ((pageChild.Tag.ToString() == activePageTag)) pageChild.Children.Add(newImage);
+                }
+            }
+        }
+
         private void addSlidingText_Click(object sender, RoutedEventArgs e) {
             WrapPanel newSlidingTextBlock = new WrapPanel();
             lastItemID++;
