@@ -197,6 +197,32 @@ namespace DigitalSignage
         }
         #endregion
 
+        #region BrowserFix
+        //Web page and Youtube items need the WebBrowser control in the latest Internet Explorer mode (11001) for this exe;
+        //writing that needs administrative rights, which menuFixBrowser_Click restarts the app with
+        private void CheckBrowserFix()
+        {
+            string featureKey = "Software\\Microsoft\\Internet Explorer\\Main\\FeatureControl\\FEATURE_BROWSER_EMULATION";
+            string exeName = Path.GetFileName(System.Windows.Forms.Application.ExecutablePath);
+            try
+            {
+                RegistryKey key = Registry.LocalMachine.OpenSubKey(featureKey);
+                if (key != null && key.GetValue(exeName) != null)
+                {
+                    browserFixed = true;
+                }
+                else if (new WindowsPrincipal(WindowsIdentity.GetCurrent()).IsInRole(WindowsBuiltInRole.Administrator))
+                {
+                    Registry.LocalMachine.CreateSubKey(featureKey).SetValue(exeName, 11001, RegistryValueKind.DWord);
+                    browserFixed = true;
+                }
+            }
+            catch
+            {
+            }
+        }
+        #endregion
+
         #region RunElevated
         //give right of administration
         private static bool RunElevated(string fileName)

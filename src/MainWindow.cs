@@ -444,6 +444,12 @@ namespace DigitalSignage
             fiveSecsTick++;
             if (timerRegister == 5)
                 MessageClose();
+            if (!registration && timerRegister >= trialTime)
+            {
+                EscapeMethod();
+                menuRegister_Click(null, null);
+                return;
+            }
             foreach (Grid grid in FindVisualChildren<Grid>(pnlPages))
             {
                 foreach (TextBlock tb in FindVisualChildren<TextBlock>(grid))

@@ -51,7 +51,8 @@ namespace DigitalSignage {
         private double draggingCorrectionX, draggingCorrectionY;
         private bool cboxFontActivate, cboxFlashingActivate, cboxImageSequenceActivate;
         private bool registration;
-        private int loginEntry;
+        private int loginEntry = 3; //activation tries left
+        private const int trialTime = 600; //seconds of display mode while not registered: ten minutes
         private const int activationKey1 = 4721, activationKey2 = 3169, activationKey3 = 5387, activationKey4 = 2604;
         private static Random random = new Random();
         private System.Windows.Forms.ColorDialog ColorDialog = new System.Windows.Forms.ColorDialog();
@@ -69,6 +70,9 @@ namespace DigitalSignage {
         public MainWindow() {
             InitializeComponent();
             DirectoryCheck();
+            CheckRegistration();
+            if (!registration) GetRegistrationCode();
+            CheckBrowserFix();
             for (int i = 1; i <= 10; i++) {
                 cboxFlashingTextInterval.Items.Add(i.ToString());
                 cboxImageSequenceInterval.Items.Add(i.ToString());
