@@ -40,10 +40,7 @@ namespace Microsoft.Maps.MapControl.WPF
     {
         public ApplicationIdCredentialsProvider(string applicationId)
         {
-            ApplicationId = applicationId;
         }
-
-        public string ApplicationId { get; private set; }
     }
 }
 
