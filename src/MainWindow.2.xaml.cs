@@ -115,7 +115,7 @@ namespace DigitalSignage
             {
                 if (dlg.FileName != "")
                 {
-                    File.Copy(@"setup/db.db", dlg.FileName + ".db", true);
+                    File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"setup\db.db"), dlg.FileName + ".db", true);
                     connectionString = dlg.FileName + ".db";
                     txtFileName.Text = connectionString;
                     SaveFile();
@@ -137,7 +137,7 @@ namespace DigitalSignage
                 {
                     if (dlg.FileName != "")
                     {
-                        File.Copy(@"setup/db.db", dlg.FileName + ".db", true);
+                        File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"setup\db.db"), dlg.FileName + ".db", true);
                         connectionString = dlg.FileName + ".db";
                         txtFileName.Text = connectionString;
                         SaveFile();
