@@ -519,11 +519,12 @@ namespace DigitalSignage
                 changePageTick++;
                 if (changePageTick >= changePagesInterval)
                 {
-                    //next enabled page, after the last page 1
+                    //next used page, after the last page 1
                     Button[] pageButtons = { btnPage1, btnPage2, btnPage3, btnPage4, btnPage5 };
+                    bool?[] pageUsed = { true, chkPage2.IsChecked, chkPage3.IsChecked, chkPage4.IsChecked, chkPage5.IsChecked };
                     int[] pageIntervals = { changePagesInterval1, changePagesInterval2, changePagesInterval3, changePagesInterval4, changePagesInterval5 };
                     int page = Convert.ToInt32(activePageTag) % 5;
-                    while (page != 0 && !pageButtons[page].IsEnabled)
+                    while (page != 0 && pageUsed[page] != true)
                         page = (page + 1) % 5;
                     pageButtons[page].RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
                     changePagesInterval = pageIntervals[page];
