@@ -233,6 +233,7 @@ namespace DigitalSignage {
             //a dragged map keeps the mouse to itself
             if (!(lastClickedItem == 5 && geoDragging)) {
                 itemMoving = true;
+                item.CaptureMouse();
                 draggingCorrectionX = e.GetPosition(pnlMain).X - item.Margin.Left;
                 draggingCorrectionY = e.GetPosition(pnlMain).Y - item.Margin.Top;
             }
@@ -246,6 +247,7 @@ namespace DigitalSignage {
                 txtPropSizeW.Text = SelectedItem().Width.ToString();
                 txtPropSizeH.Text = SelectedItem().Height.ToString();
             }
+            if (itemMoving) SelectedItem().ReleaseMouseCapture();
             itemMoving = false;
             itemResizing = false;
         }
