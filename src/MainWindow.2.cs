@@ -532,7 +532,10 @@ using WebBrowser = System.Windows.Controls.WebBrowser;
                                         }
                                         catch
                                         {
+                                            //Do not leave the pages half loaded
+                                            PrepareNew();
                                             txtFileName.Text = "";
+                                            MessageBox.Show("An error occurred while opening the file.");
                                         }
                                     }
                                 }
