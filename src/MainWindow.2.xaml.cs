@@ -51,7 +51,8 @@ namespace DigitalSignage
 
         private string YoutubeEmbedder(string v)
         {
-            string result = v, embedded;
+            //Short links (youtu.be/ID) in the watch form
+            string result = v.Replace("youtu.be/", "www.youtube.com/watch?v="), embedded;
             if (result.Contains("list="))
             {
                 string playlistID = "";
