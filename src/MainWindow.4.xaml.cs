@@ -112,7 +112,7 @@ namespace DigitalSignage
                 {
                     try
                     { 
-                        if (txtWebSite.Text.Substring(0, 4) != "http")
+                        if (!txtWebSite.Text.StartsWith("http"))
                             txtWebSite.Text = "http://" + txtWebSite.Text;
 
                         if (border.Uid == "webPage")
@@ -190,8 +190,8 @@ namespace DigitalSignage
 
                 if (!hasAdministrativeRight)
                 {
-                    RunElevated(System.Windows.Forms.Application.ExecutablePath);
-                    System.Windows.Application.Current.Shutdown();
+                    if (RunElevated(System.Windows.Forms.Application.ExecutablePath))
+                        System.Windows.Application.Current.Shutdown();
                 }
             }
         }
@@ -206,15 +206,18 @@ namespace DigitalSignage
             string exeName = Path.GetFileName(System.Windows.Forms.Application.ExecutablePath);
             try
             {
-                RegistryKey key = Registry.LocalMachine.OpenSubKey(featureKey);
-                if (key != null && key.GetValue(exeName) != null)
+                using (RegistryKey key = Registry.LocalMachine.OpenSubKey(featureKey))
                 {
-                    browserFixed = true;
-                }
-                else if (new WindowsPrincipal(WindowsIdentity.GetCurrent()).IsInRole(WindowsBuiltInRole.Administrator))
-                {
-                    Registry.LocalMachine.CreateSubKey(featureKey).SetValue(exeName, 11001, RegistryValueKind.DWord);
-                    browserFixed = true;
+                    if (key != null && key.GetValue(exeName) != null)
+                    {
+                        browserFixed = true;
+                    }
+                    else if (new WindowsPrincipal(WindowsIdentity.GetCurrent()).IsInRole(WindowsBuiltInRole.Administrator))
+                    {
+                        using (RegistryKey created = Registry.LocalMachine.CreateSubKey(featureKey))
+                            created.SetValue(exeName, 11001, RegistryValueKind.DWord);
+                        browserFixed = true;
+                    }
                 }
             }
             catch
