@@ -315,7 +315,7 @@ namespace DigitalSignage
             }
         }
 
-        #region resetApp
+        #region AboutRegister
         private void btnAboutRegisterClose_Click(object sender, RoutedEventArgs e)
         {
             pnlAboutRegister.Visibility = System.Windows.Visibility.Hidden;

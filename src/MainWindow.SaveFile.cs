@@ -18,8 +18,6 @@ namespace DigitalSignage
     {
         private bool cboxSlideSpeedActivate;
 
-        //// SaveFile() ///////////////////////////////////////////////////////////////////////
-
         //Save to database
         private void SaveFile()
         {
@@ -593,8 +591,7 @@ namespace DigitalSignage
             }
         }
 
-        #region PageSettings
-        //// PAGE SETTINGS /////////////////////////////////////////////////////////////////////////
+        #region SlideSpeed
 
         //ComboBox slide speed activate
         private void cboxSlideSpeed_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -615,7 +612,6 @@ namespace DigitalSignage
 
         #endregion
         #region Menu
-        //// MENU ////////////////////////////////////////////////////////////////////////////////
 
         //Menu new
         private void menuNew_Click(object sender, RoutedEventArgs e)
@@ -685,6 +681,6 @@ namespace DigitalSignage
             //Bool flags
             inputTextFull = false;
         }
-#endregion
+        #endregion
     }
 }

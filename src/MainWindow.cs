@@ -22,8 +22,6 @@ namespace DigitalSignage
     {
         private int lastSecond; //second of the clock that the play timer counted last
 
-
-        #region btnBringToFront_Click [private void]
         private void btnBringToFront_Click(object sender, RoutedEventArgs e)
         {
             if (lastClickedItem == 0)
@@ -48,9 +46,7 @@ namespace DigitalSignage
 
             }
         }
-        #endregion
 
-        #region btnSendToBack_Click [private void]
         private void btnSendToBack_Click(object sender, RoutedEventArgs e)
         {
             if (lastClickedItem == 0)
@@ -74,9 +70,7 @@ namespace DigitalSignage
                 txtTextPropZIndex.Text = ((int)rect.GetValue(Panel.ZIndexProperty)).ToString();
             }
         }
-        #endregion
 
-        #region btnSetPosition_Click [private void]
         private void btnSetPosition_Click(object sender, RoutedEventArgs e)
         {
             if (lastClickedItem == 0)
@@ -139,9 +133,7 @@ namespace DigitalSignage
                 }
             }
         }
-        #endregion
 
-        #region btnSetSize_Click [private void]
         private void btnSetSize_Click(object sender, RoutedEventArgs e)
         {
             double x, y;
@@ -190,9 +182,7 @@ namespace DigitalSignage
                     }
                 }
         }
-        #endregion
 
-        #region cboxFont_SelectionChanged [private void]
         private void cboxFont_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             if (cboxFontActivate)
@@ -211,16 +201,12 @@ namespace DigitalSignage
                 }
             }
         }
-        #endregion
 
-        #region cboxFont_MouseMove [private void]
         private void cboxFont_MouseMove(object sender, System.Windows.Input.MouseEventArgs e)
         {
             cboxFontActivate = true;
         }
-        #endregion
 
-        #region btnSetBackColor_Click [private void]
         private void btnSetBackColor_Click(object sender, RoutedEventArgs e)
         {
             if (lastClickedItem == 0)
@@ -251,9 +237,7 @@ namespace DigitalSignage
                 }
             }
         }
-        #endregion
 
-        #region btnSetBackColorReset_Click [private void]
         private void btnSetBackColorReset_Click(object sender, RoutedEventArgs e)
         {
             if (lastClickedItem == 0)
@@ -272,9 +256,7 @@ namespace DigitalSignage
                 btnSetBackColor.Background = Brushes.DarkRed;
             }
         }
-        #endregion
 
-        #region btnSetForeColor_Click [private void]
         private void btnSetForeColor_Click(object sender, RoutedEventArgs e)
         {
             if (lastClickedItem == 0)
@@ -299,9 +281,7 @@ namespace DigitalSignage
                 }
             }
         }
-        #endregion
 
-        #region btnSetForeColorReset_Click [private void]
         private void btnSetForeColorReset_Click(object sender, RoutedEventArgs e)
         {
             if (lastClickedItem == 0)
@@ -318,9 +298,7 @@ namespace DigitalSignage
                 btnSetForeColor.Background = Brushes.Black;
             }
         }
-        #endregion
 
-        #region btnActivePageBackcolor_Click [private void]
         private void btnActivePageBackcolor_Click(object sender, RoutedEventArgs e)
         {
             System.Windows.Forms.DialogResult result = ColorDialog.ShowDialog();
@@ -335,18 +313,14 @@ namespace DigitalSignage
                 btnActivePageBackcolor.Background = new SolidColorBrush(System.Windows.Media.Color.FromArgb(ColorDialog.Color.A, ColorDialog.Color.R, ColorDialog.Color.G, ColorDialog.Color.B));
             }
         }
-        #endregion
 
-        #region buttonResize_MouseDown [private void]
         private void buttonResize_MouseDown(object sender, MouseButtonEventArgs e)
         {
             itemResizing = true;
             draggingCorrectionX = e.GetPosition(pnlMain).X - buttonResize.Margin.Left;
             draggingCorrectionY = e.GetPosition(pnlMain).Y - buttonResize.Margin.Top;
         }
-        #endregion
 
-        #region btnStart_Click [private void]
         private void btnStart_Click(object sender, RoutedEventArgs e)
         {
             SetThreadExecutionState(EXECUTION_STATE.ES_DISPLAY_REQUIRED | EXECUTION_STATE.ES_CONTINUOUS);
@@ -407,9 +381,7 @@ namespace DigitalSignage
                 }
             }
         }
-        #endregion
 
-        #region TimerOneMiliSecond_Tick [private void]
         //Display mode: sliding texts move and changed items fade in every tick, the rest changes every second
         private void TimerOneMiliSecond_Tick(object sender, EventArgs e)
         {
@@ -551,9 +523,7 @@ namespace DigitalSignage
             tag[1] = count.ToString();
             return line;
         }
-        #endregion
 
-        #region Window_KeyDown [private void]
         private void Window_KeyDown(object sender, KeyEventArgs e)
         {
             if (e.Key == Key.Escape)
@@ -608,9 +578,7 @@ namespace DigitalSignage
                 }
             }
         }
-        #endregion
 
-        #region EscapeMethod [private void]
         private void EscapeMethod()
         {
             if (!pnlMain.IsEnabled)
@@ -690,9 +658,7 @@ namespace DigitalSignage
                 menuMain.Visibility = Visibility.Visible;
             }
         }
-        #endregion
 
-        #region btnImageSequenceAdd_Click [private void]
         private void btnImageSequenceAdd_Click(object sender, RoutedEventArgs e)
         {
 
@@ -751,9 +717,7 @@ namespace DigitalSignage
                 }
             }
         }
-        #endregion
 
-        #region lstImageSequence_SelectionChanged [private void]
         private void lstImageSequence_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             if (lastClickedItem == 1)
@@ -784,9 +748,7 @@ namespace DigitalSignage
                 }
             }
         }
-        #endregion
 
-        #region btnImageSequenceDelete_Click [private void]
         private void btnImageSequenceDelete_Click(object sender, RoutedEventArgs e)
         {
             if (lstImageSequence.Items.Count == 1)
@@ -798,9 +760,7 @@ namespace DigitalSignage
             else if (lastClickedItem == 4)
                 lstImageSequenceVideoTagAssign();
         }
-        #endregion
 
-        #region btnImageSequenceMoveUp_Click [private void]
         private void btnImageSequenceMoveUp_Click(object sender, RoutedEventArgs e)
         {
             int index = lstImageSequence.SelectedIndex;
@@ -816,9 +776,7 @@ namespace DigitalSignage
                     lstImageSequenceVideoTagAssign();
             }
         }
-        #endregion
 
-        #region btnImageSequenceMoveDown_Click [private void]
         private void btnImageSequenceMoveDown_Click(object sender, RoutedEventArgs e)
         {
             try
@@ -838,9 +796,7 @@ namespace DigitalSignage
             }
             catch { }
         }
-        #endregion
 
-        #region lstImageSequenceTagAssign [private void]
         private void lstImageSequenceTagAssign()
         {
             for (int i = 3; i <= 12; i++)
@@ -861,6 +817,5 @@ namespace DigitalSignage
                 image.Source = bitmapImage;
             }
         }
-        #endregion
     }
 }
