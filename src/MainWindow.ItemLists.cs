@@ -293,32 +293,32 @@ namespace DigitalSignage
             if (resultImageDialog == true)
             {
                 //Create same folder because of image can be opened only one time
-                string sameFolderTo = Environment.GetFolderPath(System.Environment.SpecialFolder.Personal).ToString() + "\\Evvidex DSS\\Images\\"
+                string pathImage = Environment.GetFolderPath(System.Environment.SpecialFolder.Personal).ToString() + "\\Evvidex DSS\\Images\\"
                             + RandomString(5) + RandomNo(5) + RandomString(2) + RandomNo(2) + ".png";
 
                 try
                 {
                     //Load images, Image cache caused lock image
-                    Uri uri = new Uri(openFileDialog.FileName, UriKind.Absolute);
-                    BitmapImage logo = new BitmapImage();
-                    logo.BeginInit();
-                    logo.CacheOption = BitmapCacheOption.OnLoad;
-                    logo.CreateOptions = BitmapCreateOptions.IgnoreImageCache;
-                    logo.UriSource = uri;
-                    logo.EndInit();
+                    Uri source = new Uri(openFileDialog.FileName, UriKind.Absolute);
+                    BitmapImage bitmapImage = new BitmapImage();
+                    bitmapImage.BeginInit();
+                    bitmapImage.CacheOption = BitmapCacheOption.OnLoad;
+                    bitmapImage.CreateOptions = BitmapCreateOptions.IgnoreImageCache;
+                    bitmapImage.UriSource = source;
+                    bitmapImage.EndInit();
 
                     //Copy sounce to another same folder;
-                    File.Copy(openFileDialog.FileName, sameFolderTo, true);
+                    File.Copy(openFileDialog.FileName, pathImage, true);
 
                     //Use samefolder image to not locking image
-                    Uri uri2 = new Uri(sameFolderTo, UriKind.Absolute);
-                    BitmapImage logo2 = new BitmapImage();
-                    logo2.BeginInit();
-                    logo2.CacheOption = BitmapCacheOption.OnLoad;
-                    logo2.CreateOptions = BitmapCreateOptions.IgnoreImageCache;
-                    logo2.UriSource = uri2;
-                    logo2.EndInit();
-                    image.Source = logo2;
+                    Uri sourceNew = new Uri(pathImage, UriKind.Absolute);
+                    BitmapImage bitmapImageNew = new BitmapImage();
+                    bitmapImageNew.BeginInit();
+                    bitmapImageNew.CacheOption = BitmapCacheOption.OnLoad;
+                    bitmapImageNew.CreateOptions = BitmapCreateOptions.IgnoreImageCache;
+                    bitmapImageNew.UriSource = sourceNew;
+                    bitmapImageNew.EndInit();
+                    image.Source = bitmapImageNew;
                 }
                 catch { }
             }

@@ -61,8 +61,8 @@ using WebBrowser = System.Windows.Controls.WebBrowser;
 
                                     if (fileDialog.FileName != "")
                                     {
-                                        foreach (Grid grid1 in FindVisualChildren<Grid>(pnlPages))
-                                            grid1.Children.Clear();
+                                        foreach (Grid grid in FindVisualChildren<Grid>(pnlPages))
+                                            grid.Children.Clear();
 
                                         CollapseAllPropPanels();
 
@@ -125,8 +125,8 @@ using WebBrowser = System.Windows.Controls.WebBrowser;
                                                 {
                                                     TextBlock drawTextItem = new TextBlock();
 
-                                                    foreach (Grid grid1 in FindVisualChildren<Grid>(pnlPages))
-                                                        if (grid1.Name.ToString() == textData.Rows[i]["Parent"].ToString()) grid1.Children.Add(drawTextItem);
+                                                    foreach (Grid grid in FindVisualChildren<Grid>(pnlPages))
+                                                        if (grid.Name.ToString() == textData.Rows[i]["Parent"].ToString()) grid.Children.Add(drawTextItem);
 
                                                     drawTextItem.Background = (SolidColorBrush)new BrushConverter().ConvertFrom(textData.Rows[i]["Backcolor"].ToString());
                                                     drawTextItem.Foreground = (SolidColorBrush)new BrushConverter().ConvertFrom(textData.Rows[i]["Forecolor"].ToString());
@@ -165,8 +165,8 @@ using WebBrowser = System.Windows.Controls.WebBrowser;
                                                 {
                                                     TextBlock drawTextItem = new TextBlock();
 
-                                                    foreach (Grid grid1 in FindVisualChildren<Grid>(pnlPages))
-                                                        if (grid1.Name.ToString() == flashingData.Rows[i]["Parent"].ToString()) grid1.Children.Add(drawTextItem);
+                                                    foreach (Grid grid in FindVisualChildren<Grid>(pnlPages))
+                                                        if (grid.Name.ToString() == flashingData.Rows[i]["Parent"].ToString()) grid.Children.Add(drawTextItem);
 
                                                     drawTextItem.Background = (SolidColorBrush)new BrushConverter().ConvertFrom(flashingData.Rows[i]["Backcolor"].ToString());
                                                     drawTextItem.Foreground = (SolidColorBrush)new BrushConverter().ConvertFrom(flashingData.Rows[i]["Forecolor"].ToString());
@@ -215,8 +215,8 @@ using WebBrowser = System.Windows.Controls.WebBrowser;
                                                 {
                                                     WrapPanel drawSlidingMarqueeItem = new WrapPanel();
 
-                                                    foreach (Grid grid1 in FindVisualChildren<Grid>(pnlPages))
-                                                        if (grid1.Name.ToString() == slidingData.Rows[i]["Parent"].ToString()) grid1.Children.Add(drawSlidingMarqueeItem);
+                                                    foreach (Grid grid in FindVisualChildren<Grid>(pnlPages))
+                                                        if (grid.Name.ToString() == slidingData.Rows[i]["Parent"].ToString()) grid.Children.Add(drawSlidingMarqueeItem);
 
                                                     TextBlock drawSlidingTextItem = new TextBlock();
                                                     drawSlidingMarqueeItem.Children.Add(drawSlidingTextItem);
@@ -289,17 +289,17 @@ using WebBrowser = System.Windows.Controls.WebBrowser;
                                                     drawImageItem.SetValue(Panel.ZIndexProperty, Convert.ToInt32(imageData.Rows[i]["ZIndex"].ToString()));
                                                     drawImageItem.MouseDown += new MouseButtonEventHandler(item_MouseDown);
                                                     drawImageItem.MouseUp += new MouseButtonEventHandler(item_MouseUp);
-                                                    var bitmap = new Uri(imageData.Rows[i]["ImagePath"].ToString(), UriKind.Absolute);
+                                                    var uri = new Uri(imageData.Rows[i]["ImagePath"].ToString(), UriKind.Absolute);
                                                     var source = new BitmapImage();
                                                     source.BeginInit();
                                                     source.CacheOption = BitmapCacheOption.OnLoad;
                                                     source.CreateOptions = BitmapCreateOptions.IgnoreImageCache;
-                                                    source.UriSource = bitmap;
+                                                    source.UriSource = uri;
                                                     source.EndInit();
                                                     drawImageItem.Source = source;
 
-                                                    foreach (Grid grid1 in FindVisualChildren<Grid>(pnlPages))
-                                                        if (grid1.Name.ToString() == imageData.Rows[i]["Parent"].ToString()) grid1.Children.Add(drawImageItem);
+                                                    foreach (Grid grid in FindVisualChildren<Grid>(pnlPages))
+                                                        if (grid.Name.ToString() == imageData.Rows[i]["Parent"].ToString()) grid.Children.Add(drawImageItem);
                                                 }
 
                                                 command.CommandText = "SELECT * FROM [Prop] WHERE ItemType='imageSequence'";
@@ -346,26 +346,26 @@ using WebBrowser = System.Windows.Controls.WebBrowser;
 
                                                     if (((string[])drawImageSequenceItem.Tag)[3] == "")
                                                     {
-                                                        var bitmap1 = new BitmapImage();
-                                                        bitmap1.BeginInit();
-                                                        bitmap1.UriSource = new Uri("Images/evvidex_full.png", UriKind.Relative);
-                                                        bitmap1.EndInit();
-                                                        drawImageSequenceItem.Source = bitmap1;
+                                                        var bitmap = new BitmapImage();
+                                                        bitmap.BeginInit();
+                                                        bitmap.UriSource = new Uri("Images/evvidex_full.png", UriKind.Relative);
+                                                        bitmap.EndInit();
+                                                        drawImageSequenceItem.Source = bitmap;
                                                     }
                                                     else
                                                     {
-                                                        var bitmap = new Uri(((string[])drawImageSequenceItem.Tag)[3], UriKind.Absolute);
+                                                        var uri = new Uri(((string[])drawImageSequenceItem.Tag)[3], UriKind.Absolute);
                                                         var source = new BitmapImage();
                                                         source.BeginInit();
                                                         source.CacheOption = BitmapCacheOption.OnLoad;
                                                         source.CreateOptions = BitmapCreateOptions.IgnoreImageCache;
-                                                        source.UriSource = bitmap;
+                                                        source.UriSource = uri;
                                                         source.EndInit();
                                                         drawImageSequenceItem.Source = source;
                                                     }
 
-                                                    foreach (Grid grid1 in FindVisualChildren<Grid>(pnlPages))
-                                                        if (grid1.Name.ToString() == imageSequenceData.Rows[i]["Parent"].ToString()) grid1.Children.Add(drawImageSequenceItem);
+                                                    foreach (Grid grid in FindVisualChildren<Grid>(pnlPages))
+                                                        if (grid.Name.ToString() == imageSequenceData.Rows[i]["Parent"].ToString()) grid.Children.Add(drawImageSequenceItem);
                                                 }
 
                                                 command.CommandText = "SELECT * FROM [Prop] WHERE ItemType='rectangle'";
@@ -390,8 +390,8 @@ using WebBrowser = System.Windows.Controls.WebBrowser;
                                                     drawRectangleItem.MouseDown += new MouseButtonEventHandler(item_MouseDown);
                                                     drawRectangleItem.MouseUp += new MouseButtonEventHandler(item_MouseUp);
 
-                                                    foreach (Grid grid1 in FindVisualChildren<Grid>(pnlPages))
-                                                        if (grid1.Name.ToString() == rectangleData.Rows[i]["Parent"].ToString()) grid1.Children.Add(drawRectangleItem);
+                                                    foreach (Grid grid in FindVisualChildren<Grid>(pnlPages))
+                                                        if (grid.Name.ToString() == rectangleData.Rows[i]["Parent"].ToString()) grid.Children.Add(drawRectangleItem);
                                                 }
 
                                                 command.CommandText = "SELECT * FROM [Prop] WHERE ItemType='webPage' OR ItemType='youtube'";
@@ -427,8 +427,8 @@ using WebBrowser = System.Windows.Controls.WebBrowser;
                                                     drawWebItem.MouseUp += new MouseButtonEventHandler(item_MouseUp);
 
                                                     WebBrowser drawWebBrowser = new WebBrowser();
-                                                    var axUri = new Uri(path);
-                                                    drawWebBrowser.Source = axUri;
+                                                    var uri = new Uri(path);
+                                                    drawWebBrowser.Source = uri;
                                                     drawWebBrowser.Margin = new Thickness(20, 20, 20, 20);
                                                     drawWebBrowser.PreviewKeyDown += new KeyEventHandler(Web_PreviewKeyDown);
                                                     drawWebItem.Child = drawWebBrowser;
@@ -437,8 +437,8 @@ using WebBrowser = System.Windows.Controls.WebBrowser;
                                                     ((string[])drawWebBrowser.Tag)[0] = webData.Rows[i]["WebPath"].ToString();
                                                     ((string[])drawWebBrowser.Tag)[1] = webData.Rows[i]["RefreshWeb"].ToString();
 
-                                                    foreach (Grid grid1 in FindVisualChildren<Grid>(pnlPages))
-                                                        if (grid1.Name.ToString() == webData.Rows[i]["Parent"].ToString()) grid1.Children.Add(drawWebItem);
+                                                    foreach (Grid grid in FindVisualChildren<Grid>(pnlPages))
+                                                        if (grid.Name.ToString() == webData.Rows[i]["Parent"].ToString()) grid.Children.Add(drawWebItem);
                                                 }
 
                                                 command.CommandText = "SELECT * FROM [Prop] WHERE ItemType='map'";
@@ -470,8 +470,8 @@ using WebBrowser = System.Windows.Controls.WebBrowser;
                                                     }
                                                     catch { }
 
-                                                    foreach (Grid grid1 in FindVisualChildren<Grid>(pnlPages))
-                                                        if (grid1.Name.ToString() == mapData.Rows[i]["Parent"].ToString()) grid1.Children.Add(drawMapItem);
+                                                    foreach (Grid grid in FindVisualChildren<Grid>(pnlPages))
+                                                        if (grid.Name.ToString() == mapData.Rows[i]["Parent"].ToString()) grid.Children.Add(drawMapItem);
                                                 }
 
                                                 command.CommandText = "SELECT * FROM [Prop] WHERE ItemType='video'";
@@ -521,8 +521,8 @@ using WebBrowser = System.Windows.Controls.WebBrowser;
                                                         ((string[])drawMediaItem.Tag)[j + 1] = linesData.Rows[j]["Line"].ToString();
                                                     }
 
-                                                    foreach (Grid grid1 in FindVisualChildren<Grid>(pnlPages))
-                                                        if (grid1.Name.ToString() == videoData.Rows[i]["Parent"].ToString()) grid1.Children.Add(drawVideoItem);
+                                                    foreach (Grid grid in FindVisualChildren<Grid>(pnlPages))
+                                                        if (grid.Name.ToString() == videoData.Rows[i]["Parent"].ToString()) grid.Children.Add(drawVideoItem);
                                                 }
 
 

@@ -18,31 +18,31 @@ namespace DigitalSignage
     {
         private void Me_MediaEnded(object sender, RoutedEventArgs e)
         {
-            MediaElement mediaelement = (MediaElement)sender;
-            if (((String[])mediaelement.Tag)[0] == "10")
+            MediaElement mediaElement = (MediaElement)sender;
+            if (((String[])mediaElement.Tag)[0] == "10")
             {
-                ((String[])mediaelement.Tag)[0] = "1";
-                Uri uri = new Uri(((String[])mediaelement.Tag)[Convert.ToInt32(((String[])mediaelement.Tag)[0])], UriKind.Absolute);
-                mediaelement.Source = uri;
+                ((String[])mediaElement.Tag)[0] = "1";
+                Uri uri = new Uri(((String[])mediaElement.Tag)[Convert.ToInt32(((String[])mediaElement.Tag)[0])], UriKind.Absolute);
+                mediaElement.Source = uri;
             }
             else
             {
-                if (((String[])mediaelement.Tag)[Convert.ToInt32(((String[])mediaelement.Tag)[0]) + 1] != "")
+                if (((String[])mediaElement.Tag)[Convert.ToInt32(((String[])mediaElement.Tag)[0]) + 1] != "")
                 {
                     try
                     {
-                        Uri uri = new Uri(((String[])mediaelement.Tag)[Convert.ToInt32(((String[])mediaelement.Tag)[0]) + 1], UriKind.Absolute);
-                        mediaelement.Source = uri;
+                        Uri uri = new Uri(((String[])mediaElement.Tag)[Convert.ToInt32(((String[])mediaElement.Tag)[0]) + 1], UriKind.Absolute);
+                        mediaElement.Source = uri;
                     }
                     catch { }
 
-                    ((String[])mediaelement.Tag)[0] = (Convert.ToInt32(((String[])mediaelement.Tag)[0]) + 1).ToString();
+                    ((String[])mediaElement.Tag)[0] = (Convert.ToInt32(((String[])mediaElement.Tag)[0]) + 1).ToString();
                 }
                 else
                 {
-                    ((String[])mediaelement.Tag)[0] = "1";
-                    Uri uri = new Uri(((String[])mediaelement.Tag)[Convert.ToInt32(((String[])mediaelement.Tag)[0])], UriKind.Absolute);
-                    mediaelement.Source = uri;
+                    ((String[])mediaElement.Tag)[0] = "1";
+                    Uri uri = new Uri(((String[])mediaElement.Tag)[Convert.ToInt32(((String[])mediaElement.Tag)[0])], UriKind.Absolute);
+                    mediaElement.Source = uri;
                 }
             }
 
@@ -56,17 +56,17 @@ namespace DigitalSignage
             if (result.Contains("list="))
             {
                 string playlistID = "";
-                bool youtubeLinkShortened = false;
+                bool idEndFound = false;
                 for (int i = result.IndexOf("list=") + 5; i < result.Length; i++)
                 {
                     if (result.Substring(i, 1) == "?" || result.Substring(i, 1) == "&" || result.Substring(i, 1) == "/" || result.Substring(i, 1) == "=")
                     {
                         playlistID = result.Substring(result.IndexOf("list=") + 5, i - result.IndexOf("list=") - 5);
-                        youtubeLinkShortened = true;
+                        idEndFound = true;
                         break;
                     }
                 }
-                if (!youtubeLinkShortened)
+                if (!idEndFound)
                     playlistID = result.Substring(result.IndexOf("list=") + 5, result.Length - result.IndexOf("list=") - 5);
 
 
@@ -79,17 +79,17 @@ namespace DigitalSignage
                 string watch = "watch?v=";
 
                 string videoID = "";
-                bool youtubeLinkShortened = false;
+                bool idEndFound = false;
                 for (int i = result.IndexOf("watch?v=") + 8; i < result.Length; i++)
                 {
                     if (result.Substring(i, 1) == "?" || result.Substring(i, 1) == "&" || result.Substring(i, 1) == "/" || result.Substring(i, 1) == "=")
                     {
                         videoID = result.Substring(result.IndexOf("watch?v=") + 8, i - result.IndexOf("watch?v=") - 8);
-                        youtubeLinkShortened = true;
+                        idEndFound = true;
                         break;
                     }
                 }
-                if (!youtubeLinkShortened)
+                if (!idEndFound)
                     videoID = result.Substring(result.IndexOf("watch?v=") + 8, result.Length - result.IndexOf("watch?v=") - 8);
 
 

@@ -37,9 +37,9 @@ namespace DigitalSignage
             }
             else
             {
-                foreach (TextBlock TB in FindVisualChildren<TextBlock>(wrapPanel))
+                foreach (TextBlock tb in FindVisualChildren<TextBlock>(wrapPanel))
                 {
-                    ((string[])TB.Tag)[1] = "True";
+                    ((string[])tb.Tag)[1] = "True";
                 }
             }
         }
@@ -59,39 +59,39 @@ namespace DigitalSignage
             }
             else
             {
-                foreach (TextBlock TB in FindVisualChildren<TextBlock>(wrapPanel))
+                foreach (TextBlock tb in FindVisualChildren<TextBlock>(wrapPanel))
                 {
-                    ((string[])TB.Tag)[1] = "False";
-                    ((string[])TB.Tag)[2] = "";
+                    ((string[])tb.Tag)[1] = "False";
+                    ((string[])tb.Tag)[2] = "";
                 }
             }
         }
 
         private void btnBindFile_Click(object sender, RoutedEventArgs e)
         {
-            Microsoft.Win32.OpenFileDialog OFD = new Microsoft.Win32.OpenFileDialog();
-            if (OFD.ShowDialog() == true)
+            Microsoft.Win32.OpenFileDialog openFileDialog = new Microsoft.Win32.OpenFileDialog();
+            if (openFileDialog.ShowDialog() == true)
             {
                 try
                 {
-                    using (StreamReader readtext = new StreamReader(OFD.FileName))
+                    using (StreamReader reader = new StreamReader(openFileDialog.FileName))
                     {
-                        string msg = readtext.ReadToEnd();
+                        string msg = reader.ReadToEnd();
 
-                        txtBindFile.Text = OFD.FileName;
+                        txtBindFile.Text = openFileDialog.FileName;
 
                         if (lastClickedItem == 0)
                         {
                             if (textBlock.Uid == "text")
                             {
-                                ((string[])textBlock.Tag)[2] = OFD.FileName; //bind file
+                                ((string[])textBlock.Tag)[2] = openFileDialog.FileName; //bind file
                             }
                         }
                         else
                         {
-                            foreach (TextBlock TB in FindVisualChildren<TextBlock>(wrapPanel))
+                            foreach (TextBlock tb in FindVisualChildren<TextBlock>(wrapPanel))
                             {
-                                ((string[])TB.Tag)[2] = OFD.FileName;
+                                ((string[])tb.Tag)[2] = openFileDialog.FileName;
                             }
                         }
                     }
@@ -106,7 +106,7 @@ namespace DigitalSignage
         #region WebSites
         private void btnWebSite_Click(object sender, RoutedEventArgs e)
         {
-            foreach (System.Windows.Controls.WebBrowser WB in FindVisualChildren<System.Windows.Controls.WebBrowser>(border))
+            foreach (System.Windows.Controls.WebBrowser wb in FindVisualChildren<System.Windows.Controls.WebBrowser>(border))
             {
                 if (txtWebSite.Text != "")
                 {
@@ -117,16 +117,16 @@ namespace DigitalSignage
 
                         if (border.Uid == "webPage")
                         {
-                            Uri aa = new Uri(txtWebSite.Text);
-                            WB.Source = aa;
+                            Uri uri = new Uri(txtWebSite.Text);
+                            wb.Source = uri;
                         }
                         else if(border.Uid == "youtube")
                         {
-                            Uri aa = new Uri(YoutubeEmbedder(txtWebSite.Text));
-                            WB.Source = aa;
+                            Uri uri = new Uri(YoutubeEmbedder(txtWebSite.Text));
+                            wb.Source = uri;
                         }
 
-                        ((string[])WB.Tag)[0] = txtWebSite.Text;
+                        ((string[])wb.Tag)[0] = txtWebSite.Text;
                     }
                     catch
                     {
@@ -138,17 +138,17 @@ namespace DigitalSignage
 
         private void chkRefreshWebSite_Checked(object sender, RoutedEventArgs e)
         {
-            foreach (System.Windows.Controls.WebBrowser WB in FindVisualChildren<System.Windows.Controls.WebBrowser>(border))
+            foreach (System.Windows.Controls.WebBrowser wb in FindVisualChildren<System.Windows.Controls.WebBrowser>(border))
             {
-                ((string[])WB.Tag)[1] = "True";
+                ((string[])wb.Tag)[1] = "True";
             }
         }
 
         private void chkRefreshWebSite_Unchecked(object sender, RoutedEventArgs e)
         {
-            foreach (System.Windows.Controls.WebBrowser WB in FindVisualChildren<System.Windows.Controls.WebBrowser>(border))
+            foreach (System.Windows.Controls.WebBrowser wb in FindVisualChildren<System.Windows.Controls.WebBrowser>(border))
             {
-                ((string[])WB.Tag)[1] = "False";
+                ((string[])wb.Tag)[1] = "False";
             }
         }
         #endregion
@@ -185,8 +185,8 @@ namespace DigitalSignage
             
             if (result == MessageBoxResult.Yes)
             {
-                WindowsPrincipal pricipal = new WindowsPrincipal(WindowsIdentity.GetCurrent());
-                bool hasAdministrativeRight = pricipal.IsInRole(WindowsBuiltInRole.Administrator);
+                WindowsPrincipal principal = new WindowsPrincipal(WindowsIdentity.GetCurrent());
+                bool hasAdministrativeRight = principal.IsInRole(WindowsBuiltInRole.Administrator);
 
                 if (!hasAdministrativeRight)
                 {
@@ -263,8 +263,8 @@ namespace DigitalSignage
 
         private void chkInputWindow_Checked(object sender, RoutedEventArgs e)
         {
-            InputWindow IW = new InputWindow();
-            IW.Show();
+            InputWindow inputWindow = new InputWindow();
+            inputWindow.Show();
         }
 
         private void chkInputWindow_Unchecked(object sender, RoutedEventArgs e)

@@ -79,10 +79,10 @@ namespace DigitalSignage
                 command.ExecuteNonQuery();
 
                 //Loop through each page grid
-                foreach (Grid row in FindVisualChildren<Grid>(pnlPages))
+                foreach (Grid grid in FindVisualChildren<Grid>(pnlPages))
                 {
                     //Save text hanging outside wrappanel
-                    foreach (TextBlock textBlock in FindVisualChildren<TextBlock>(row))
+                    foreach (TextBlock textBlock in FindVisualChildren<TextBlock>(grid))
                     {
                         if (textBlock.Uid == "text" || textBlock.Uid == "inputText")
                         {
@@ -184,7 +184,7 @@ namespace DigitalSignage
                     }
 
                     //Save textSlideShow and multiLineTextSlideShow
-                    foreach (WrapPanel wrapPanel in FindVisualChildren<WrapPanel>(row))
+                    foreach (WrapPanel wrapPanel in FindVisualChildren<WrapPanel>(grid))
                     {
                         foreach (TextBlock textBlock in FindVisualChildren<TextBlock>(wrapPanel))
                         {
@@ -296,7 +296,7 @@ namespace DigitalSignage
                     }
 
                     //Save images and image slide shows
-                    foreach (Image image in FindVisualChildren<Image>(row))
+                    foreach (Image image in FindVisualChildren<Image>(grid))
                     {
                         if (image.Uid == "imageSequence")
                         {
@@ -384,7 +384,7 @@ namespace DigitalSignage
                     }
 
                     //Save rectangles
-                    foreach (System.Windows.Shapes.Rectangle rectangle in FindVisualChildren<System.Windows.Shapes.Rectangle>(row))
+                    foreach (System.Windows.Shapes.Rectangle rectangle in FindVisualChildren<System.Windows.Shapes.Rectangle>(grid))
                     {
                         if (rectangle.Uid == "rectangle")
                         {
@@ -425,7 +425,7 @@ namespace DigitalSignage
                     }
 
                     //Save webPages
-                    foreach (Border border in FindVisualChildren<Border>(row))
+                    foreach (Border border in FindVisualChildren<Border>(grid))
                     {
                         if (border.Uid == "webPage" || border.Uid == "youtube")
                         {
@@ -469,17 +469,17 @@ namespace DigitalSignage
                     }
 
                     //Save maps
-                    foreach(Map map in FindVisualChildren<Map>(row))
+                    foreach(Map map in FindVisualChildren<Map>(grid))
                     {
                         if (map.Uid == "map")
                         {
                             //Dot or comma makes difference in database
-                            string latt = map.Center.Latitude.ToString();
+                            string lat = map.Center.Latitude.ToString();
                             string lon = map.Center.Longitude.ToString();
                             string zoom = map.ZoomLevel.ToString();
 
-                            if (latt.Contains(","))
-                                latt = latt.Replace(",", ".");
+                            if (lat.Contains(","))
+                                lat = lat.Replace(",", ".");
 
                             if (lon.Contains(","))
                                 lon = lon.Replace(",", ".");
@@ -500,7 +500,7 @@ namespace DigitalSignage
                                 map.Margin.Top.ToString(),
                                 map.Width.ToString(),
                                 map.Height.ToString(),
-                                latt,
+                                lat,
                                 lon,
                                 zoom);
                                 command.ExecuteNonQuery();
@@ -514,7 +514,7 @@ namespace DigitalSignage
                                 map.Margin.Top.ToString(),
                                 map.Width.ToString(),
                                 map.Height.ToString(),
-                                latt,
+                                lat,
                                 lon,
                                 zoom,
                                 map.Name);
@@ -524,7 +524,7 @@ namespace DigitalSignage
                     }
 
                     //Save videos
-                    foreach (Border border in FindVisualChildren<Border>(row))
+                    foreach (Border border in FindVisualChildren<Border>(grid))
                     {
                         if (border.Uid == "video")
                         {

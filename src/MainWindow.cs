@@ -453,11 +453,11 @@ namespace DigitalSignage
                         catch { }
                     }
                 }
-                foreach (Image imc in FindVisualChildren<Image>(grid))
+                foreach (Image img in FindVisualChildren<Image>(grid))
                 {
-                    if (imc.Uid == "imageSequence")
+                    if (img.Uid == "imageSequence")
                     {
-                        string line = NextLine((string[])imc.Tag);
+                        string line = NextLine((string[])img.Tag);
                         if (line != "")
                         {
                             try
@@ -468,8 +468,8 @@ namespace DigitalSignage
                                 bitmapImage.CreateOptions = BitmapCreateOptions.IgnoreImageCache;
                                 bitmapImage.UriSource = new Uri(line, UriKind.Absolute);
                                 bitmapImage.EndInit();
-                                imc.Source = bitmapImage;
-                                imc.Opacity = 0;
+                                img.Source = bitmapImage;
+                                img.Opacity = 0;
                             }
                             catch { }
                         }
@@ -605,11 +605,11 @@ namespace DigitalSignage
                             tb.Opacity = 1;
                         }
                     }
-                    foreach (Image imc in FindVisualChildren<Image>(grid))
+                    foreach (Image img in FindVisualChildren<Image>(grid))
                     {
-                        if (imc.Uid == "imageSequence")
+                        if (img.Uid == "imageSequence")
                         {
-                            imc.Opacity = 1;
+                            img.Opacity = 1;
                         }
                     }
                     foreach (Border bd in FindVisualChildren<Border>(grid))
