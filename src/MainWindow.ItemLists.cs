@@ -207,15 +207,15 @@ namespace DigitalSignage
             //If  sender = Textbox Border will be reset. Sender return lastClickedItem
             if (lastClickedItem == 3)
             {
-                rect.Stroke = (Brush)System.Windows.Media.Brushes.Black;
-                btnSetStroke.Background = (Brush)System.Windows.Media.Brushes.Black;
+                rect.Stroke = System.Windows.Media.Brushes.Black;
+                btnSetStroke.Background = System.Windows.Media.Brushes.Black;
             }
 
             //If  sender = Border Background will be reset. Sender return lastClickedItem
             if (lastClickedItem == 4)
             {
-                border.Background = (Brush)System.Windows.Media.Brushes.DarkGray;
-                btnSetStroke.Background = (Brush)System.Windows.Media.Brushes.DarkGray;
+                border.Background = System.Windows.Media.Brushes.DarkGray;
+                btnSetStroke.Background = System.Windows.Media.Brushes.DarkGray;
             }
 
         }
@@ -293,7 +293,7 @@ namespace DigitalSignage
             if (resultImageDialog == true)
             {
                 //Create same folder because of image can be opened only one time
-                string pathImage = Environment.GetFolderPath(System.Environment.SpecialFolder.Personal).ToString() + "\\Evvidex DSS\\Images\\"
+                string pathImage = Environment.GetFolderPath(System.Environment.SpecialFolder.Personal) + "\\Evvidex DSS\\Images\\"
                             + RandomString(5) + RandomNo(5) + RandomString(2) + RandomNo(2) + ".png";
 
                 try

@@ -52,7 +52,7 @@ using WebBrowser = System.Windows.Controls.WebBrowser;
                     private void LoadFile(string initialPath)
                     {
                         var fileDialog = new OpenFileDialog();
-                        fileDialog.InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.Personal).ToString() + "\\Evvidex DSS\\" + initialPath;
+                        fileDialog.InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\Evvidex DSS\\" + initialPath;
                         switch (fileDialog.ShowDialog().GetValueOrDefault())
                         {
                             case true:
@@ -126,7 +126,7 @@ using WebBrowser = System.Windows.Controls.WebBrowser;
                                                     TextBlock drawTextItem = new TextBlock();
 
                                                     foreach (Grid grid in FindVisualChildren<Grid>(pnlPages))
-                                                        if (grid.Name.ToString() == textData.Rows[i]["Parent"].ToString()) grid.Children.Add(drawTextItem);
+                                                        if (grid.Name == textData.Rows[i]["Parent"].ToString()) grid.Children.Add(drawTextItem);
 
                                                     drawTextItem.Background = (SolidColorBrush)new BrushConverter().ConvertFrom(textData.Rows[i]["Backcolor"].ToString());
                                                     drawTextItem.Foreground = (SolidColorBrush)new BrushConverter().ConvertFrom(textData.Rows[i]["Forecolor"].ToString());
@@ -166,7 +166,7 @@ using WebBrowser = System.Windows.Controls.WebBrowser;
                                                     TextBlock drawTextItem = new TextBlock();
 
                                                     foreach (Grid grid in FindVisualChildren<Grid>(pnlPages))
-                                                        if (grid.Name.ToString() == flashingData.Rows[i]["Parent"].ToString()) grid.Children.Add(drawTextItem);
+                                                        if (grid.Name == flashingData.Rows[i]["Parent"].ToString()) grid.Children.Add(drawTextItem);
 
                                                     drawTextItem.Background = (SolidColorBrush)new BrushConverter().ConvertFrom(flashingData.Rows[i]["Backcolor"].ToString());
                                                     drawTextItem.Foreground = (SolidColorBrush)new BrushConverter().ConvertFrom(flashingData.Rows[i]["Forecolor"].ToString());
@@ -216,7 +216,7 @@ using WebBrowser = System.Windows.Controls.WebBrowser;
                                                     WrapPanel drawSlidingMarqueeItem = new WrapPanel();
 
                                                     foreach (Grid grid in FindVisualChildren<Grid>(pnlPages))
-                                                        if (grid.Name.ToString() == slidingData.Rows[i]["Parent"].ToString()) grid.Children.Add(drawSlidingMarqueeItem);
+                                                        if (grid.Name == slidingData.Rows[i]["Parent"].ToString()) grid.Children.Add(drawSlidingMarqueeItem);
 
                                                     TextBlock drawSlidingTextItem = new TextBlock();
                                                     drawSlidingMarqueeItem.Children.Add(drawSlidingTextItem);
@@ -299,7 +299,7 @@ using WebBrowser = System.Windows.Controls.WebBrowser;
                                                     drawImageItem.Source = source;
 
                                                     foreach (Grid grid in FindVisualChildren<Grid>(pnlPages))
-                                                        if (grid.Name.ToString() == imageData.Rows[i]["Parent"].ToString()) grid.Children.Add(drawImageItem);
+                                                        if (grid.Name == imageData.Rows[i]["Parent"].ToString()) grid.Children.Add(drawImageItem);
                                                 }
 
                                                 command.CommandText = "SELECT * FROM [Prop] WHERE ItemType='imageSequence'";
@@ -365,7 +365,7 @@ using WebBrowser = System.Windows.Controls.WebBrowser;
                                                     }
 
                                                     foreach (Grid grid in FindVisualChildren<Grid>(pnlPages))
-                                                        if (grid.Name.ToString() == imageSequenceData.Rows[i]["Parent"].ToString()) grid.Children.Add(drawImageSequenceItem);
+                                                        if (grid.Name == imageSequenceData.Rows[i]["Parent"].ToString()) grid.Children.Add(drawImageSequenceItem);
                                                 }
 
                                                 command.CommandText = "SELECT * FROM [Prop] WHERE ItemType='rectangle'";
@@ -391,7 +391,7 @@ using WebBrowser = System.Windows.Controls.WebBrowser;
                                                     drawRectangleItem.MouseUp += new MouseButtonEventHandler(item_MouseUp);
 
                                                     foreach (Grid grid in FindVisualChildren<Grid>(pnlPages))
-                                                        if (grid.Name.ToString() == rectangleData.Rows[i]["Parent"].ToString()) grid.Children.Add(drawRectangleItem);
+                                                        if (grid.Name == rectangleData.Rows[i]["Parent"].ToString()) grid.Children.Add(drawRectangleItem);
                                                 }
 
                                                 command.CommandText = "SELECT * FROM [Prop] WHERE ItemType='webPage' OR ItemType='youtube'";
@@ -438,7 +438,7 @@ using WebBrowser = System.Windows.Controls.WebBrowser;
                                                     ((string[])drawWebBrowser.Tag)[1] = webData.Rows[i]["RefreshWeb"].ToString();
 
                                                     foreach (Grid grid in FindVisualChildren<Grid>(pnlPages))
-                                                        if (grid.Name.ToString() == webData.Rows[i]["Parent"].ToString()) grid.Children.Add(drawWebItem);
+                                                        if (grid.Name == webData.Rows[i]["Parent"].ToString()) grid.Children.Add(drawWebItem);
                                                 }
 
                                                 command.CommandText = "SELECT * FROM [Prop] WHERE ItemType='map'";
@@ -471,7 +471,7 @@ using WebBrowser = System.Windows.Controls.WebBrowser;
                                                     catch { }
 
                                                     foreach (Grid grid in FindVisualChildren<Grid>(pnlPages))
-                                                        if (grid.Name.ToString() == mapData.Rows[i]["Parent"].ToString()) grid.Children.Add(drawMapItem);
+                                                        if (grid.Name == mapData.Rows[i]["Parent"].ToString()) grid.Children.Add(drawMapItem);
                                                 }
 
                                                 command.CommandText = "SELECT * FROM [Prop] WHERE ItemType='video'";
@@ -522,7 +522,7 @@ using WebBrowser = System.Windows.Controls.WebBrowser;
                                                     }
 
                                                     foreach (Grid grid in FindVisualChildren<Grid>(pnlPages))
-                                                        if (grid.Name.ToString() == videoData.Rows[i]["Parent"].ToString()) grid.Children.Add(drawVideoItem);
+                                                        if (grid.Name == videoData.Rows[i]["Parent"].ToString()) grid.Children.Add(drawVideoItem);
                                                 }
 
 

@@ -75,9 +75,6 @@ namespace DigitalSignage
             }
             else
             {
-                string embed = "embed/";
-                string watch = "watch?v=";
-
                 string videoID = "";
                 bool idEndFound = false;
                 for (int i = result.IndexOf("watch?v=") + 8; i < result.Length; i++)
@@ -94,7 +91,7 @@ namespace DigitalSignage
 
 
 
-                embedded = result.Replace(watch, embed) + "?&autoplay=1&loop=1&rel=0&showinfo=0&color=white&iv_load_policy=3&playlist=" + videoID;
+                embedded = result.Replace("watch?v=", "embed/") + "?&autoplay=1&loop=1&rel=0&showinfo=0&color=white&iv_load_policy=3&playlist=" + videoID;
             }
             return embedded;
         }
@@ -109,7 +106,7 @@ namespace DigitalSignage
             DirectoryCheck();
 
             Microsoft.Win32.SaveFileDialog dlg = new Microsoft.Win32.SaveFileDialog();
-            dlg.InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.Personal).ToString() + @"\Evvidex DSS\Projects";
+            dlg.InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + @"\Evvidex DSS\Projects";
 
             bool? result = dlg.ShowDialog();
             if (result == true)

@@ -76,7 +76,7 @@ namespace DigitalSignage
                 {
                     using (StreamReader reader = new StreamReader(openFileDialog.FileName))
                     {
-                        string msg = reader.ReadToEnd();
+                        reader.ReadToEnd();
 
                         txtBindFile.Text = openFileDialog.FileName;
 
@@ -277,7 +277,7 @@ namespace DigitalSignage
                     if (item.GetType() == typeof(InputWindow))
                     {
                         // Kill the window
-                        (item as InputWindow).Close();
+                        item.Close();
                     }
                 }
             }
@@ -348,7 +348,6 @@ namespace DigitalSignage
                 XmlDocument doc = new XmlDocument();
                 doc.Load("http://www.vendor.example/versiondss.xml");
                 XmlNodeList node = doc.GetElementsByTagName("version");
-                XmlNodeList nodeMessage = doc.GetElementsByTagName("message");
                 if (Assembly.GetExecutingAssembly().GetName().Version.ToString() == node[0].InnerText)
                 {
                     System.Windows.MessageBox.Show("You are using the latest version");

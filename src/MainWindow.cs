@@ -689,7 +689,7 @@ namespace DigitalSignage
                     Microsoft.Win32.OpenFileDialog openFileDialogImage = new Microsoft.Win32.OpenFileDialog();
                     if (openFileDialogImage.ShowDialog() == true)
                     {
-                        string pathImage = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal).ToString() + @"\" + "Evvidex DSS" + @"\" + "Images" + @"\" + RandomString(5) + RandomNo(5) + RandomString(2) + RandomNo(2) + ".png";
+                        string pathImage = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal) + @"\Evvidex DSS\Images\" + RandomString(5) + RandomNo(5) + RandomString(2) + RandomNo(2) + ".png";
 
                         try
                         {

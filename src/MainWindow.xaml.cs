@@ -311,8 +311,8 @@ namespace DigitalSignage {
             newImage.Source = bitmap;
             //
             foreach (Grid pageChild in FindVisualChildren<Grid>(pnlPages)) {
-                if ((pageChild.Tag != null)) {
-                    if ((pageChild.Tag.ToString() == activePageTag)) pageChild.Children.Add(newImage);
+                if (pageChild.Tag != null) {
+                    if (pageChild.Tag.ToString() == activePageTag) pageChild.Children.Add(newImage);
                 }
             }
         }
@@ -357,8 +357,8 @@ namespace DigitalSignage {
             newTextBlock.MouseDown += new MouseButtonEventHandler(item_MouseDown);
             newTextBlock.MouseUp += new MouseButtonEventHandler(item_MouseUp);
             foreach (Grid pageChild in FindVisualChildren<Grid>(pnlPages)) {
-                if ((pageChild.Tag != null)) {
-                    if ((pageChild.Tag.ToString() == activePageTag)) pageChild.Children.Add(newTextBlock);
+                if (pageChild.Tag != null) {
+                    if (pageChild.Tag.ToString() == activePageTag) pageChild.Children.Add(newTextBlock);
                 }
             }
         }
@@ -374,8 +374,8 @@ namespace DigitalSignage {
             newMultiLineTextBlock.ClipToBounds = true;
             newMultiLineTextBlock.Background = Brushes.Transparent;
             foreach (Grid pageChild in FindVisualChildren<Grid>(pnlPages)) {
-                if ((pageChild.Tag != null)) {
-                    if ((pageChild.Tag.ToString() == activePageTag)) pageChild.Children.Add(newMultiLineTextBlock);
+                if (pageChild.Tag != null) {
+                    if (pageChild.Tag.ToString() == activePageTag) pageChild.Children.Add(newMultiLineTextBlock);
                 }
             }
             newMultiLineTextBlock.MouseDown += new MouseButtonEventHandler(item_MouseDown);
@@ -416,8 +416,8 @@ namespace DigitalSignage {
             bitmap.EndInit();
             newImage.Source = bitmap;
             foreach (Grid pageChild in FindVisualChildren<Grid>(pnlPages)) {
-                if ((pageChild.Tag != null)) {
-                    if ((pageChild.Tag.ToString() == activePageTag)) pageChild.Children.Add(newImage);
+                if (pageChild.Tag != null) {
+                    if (pageChild.Tag.ToString() == activePageTag) pageChild.Children.Add(newImage);
                 }
             }
         }
@@ -435,8 +435,8 @@ namespace DigitalSignage {
             //foreach, so that if this addItem is controlled too early it again returns to default
             //active page - page 1
             foreach (Grid pageChild in FindVisualChildren<Grid>(pnlPages)) {
-                if ((pageChild.Tag != null)) {
-                    if ((pageChild.Tag.ToString() == activePageTag)) pageChild.Children.Add(newSlidingTextBlock);
+                if (pageChild.Tag != null) {
+                    if (pageChild.Tag.ToString() == activePageTag) pageChild.Children.Add(newSlidingTextBlock);
                 }
             }
             newSlidingTextBlock.MouseDown += new MouseButtonEventHandler(item_MouseDown);
@@ -483,8 +483,8 @@ namespace DigitalSignage {
             tbFlashing.MouseDown += new MouseButtonEventHandler(item_MouseDown);
             tbFlashing.MouseUp += new MouseButtonEventHandler(item_MouseUp);
             foreach (Grid pageChild in FindVisualChildren<Grid>(pnlPages)) {
-                if ((pageChild.Tag != null)) {
-                    if ((pageChild.Tag.ToString() == activePageTag)) pageChild.Children.Add(tbFlashing);
+                if (pageChild.Tag != null) {
+                    if (pageChild.Tag.ToString() == activePageTag) pageChild.Children.Add(tbFlashing);
                 }
             }
         }
@@ -503,8 +503,8 @@ namespace DigitalSignage {
             newRect.MouseDown += new MouseButtonEventHandler(item_MouseDown);
             newRect.MouseUp += new MouseButtonEventHandler(item_MouseUp);
             foreach (Grid pageChild in FindVisualChildren<Grid>(pnlPages)) {
-                if ((pageChild.Tag != null)) {
-                    if ((pageChild.Tag.ToString() == activePageTag)) pageChild.Children.Add(newRect);
+                if (pageChild.Tag != null) {
+                    if (pageChild.Tag.ToString() == activePageTag) pageChild.Children.Add(newRect);
                 }
             }
         }
@@ -535,8 +535,8 @@ namespace DigitalSignage {
                 newWeb.PreviewKeyDown += new KeyEventHandler(Web_PreviewKeyDown);
                 newBorder.Child = newWeb;
                 foreach (Grid pageChild in FindVisualChildren<Grid>(pnlPages)) {
-                    if ((pageChild.Tag != null)) {
-                        if ((pageChild.Tag.ToString() == activePageTag)) pageChild.Children.Add(newBorder);
+                    if (pageChild.Tag != null) {
+                        if (pageChild.Tag.ToString() == activePageTag) pageChild.Children.Add(newBorder);
                     }
                 }
                 threeSecsTick = 0;
@@ -570,8 +570,8 @@ namespace DigitalSignage {
                 newWeb.PreviewKeyDown += new KeyEventHandler(Web_PreviewKeyDown);
                 newBorder.Child = newWeb;
                 foreach (Grid pageChild in FindVisualChildren<Grid>(pnlPages)) {
-                    if ((pageChild.Tag != null)) {
-                        if ((pageChild.Tag.ToString() == activePageTag)) pageChild.Children.Add(newBorder);
+                    if (pageChild.Tag != null) {
+                        if (pageChild.Tag.ToString() == activePageTag) pageChild.Children.Add(newBorder);
                     }
                 }
                 threeSecsTick = 0;
@@ -593,8 +593,8 @@ namespace DigitalSignage {
             newMap.MouseUp += new MouseButtonEventHandler(item_MouseUp);
             newMap.CredentialsProvider = new ApplicationIdCredentialsProvider("YOUR_BING_MAPS_KEY");
             foreach (Grid pageChild in FindVisualChildren<Grid>(pnlPages)) {
-                if ((pageChild.Tag != null)) {
-                    if ((pageChild.Tag.ToString() == activePageTag)) pageChild.Children.Add(newMap);
+                if (pageChild.Tag != null) {
+                    if (pageChild.Tag.ToString() == activePageTag) pageChild.Children.Add(newMap);
                 }
             }
         }
@@ -622,14 +622,14 @@ namespace DigitalSignage {
             }
             ((String[])newMedia.Tag)[0] = "1";
             //----------
-            ((String[])newMedia.Tag)[1] = System.Environment.GetFolderPath(Environment.SpecialFolder.Personal).ToString() + @"\Eguasoft DSS\Media"
+            ((String[])newMedia.Tag)[1] = System.Environment.GetFolderPath(Environment.SpecialFolder.Personal) + @"\Eguasoft DSS\Media"
                    + @"\SampleVideo1.mp4";
-            ((String[])newMedia.Tag)[2] = System.Environment.GetFolderPath(Environment.SpecialFolder.Personal).ToString() + @"\Eguasoft DSS\Media"
+            ((String[])newMedia.Tag)[2] = System.Environment.GetFolderPath(Environment.SpecialFolder.Personal) + @"\Eguasoft DSS\Media"
                    + @"\SampleVideo2.mp4";
             //
             foreach (Grid pageChild in FindVisualChildren<Grid>(pnlPages)) {
-                if ((pageChild.Tag != null)) {
-                    if ((pageChild.Tag.ToString() == activePageTag)) pageChild.Children.Add(newBorder);
+                if (pageChild.Tag != null) {
+                    if (pageChild.Tag.ToString() == activePageTag) pageChild.Children.Add(newBorder);
                 }
             }
         }
@@ -658,8 +658,8 @@ namespace DigitalSignage {
                 string itemName = "";
                 if (lastClickedItem == 0) {
                     foreach (Grid pageChild in FindVisualChildren<Grid>(pnlPages)) {
-                        if ((pageChild.Tag != null)) {
-                            if ((pageChild.Tag.ToString() == activePageTag)) {
+                        if (pageChild.Tag != null) {
+                            if (pageChild.Tag.ToString() == activePageTag) {
                                 pageChild.Children.Remove(textBlock);
                                 if (textBlock.Uid == "inputText") inputTextFull = false;
                             }
@@ -670,8 +670,8 @@ namespace DigitalSignage {
                 //image
                 if (lastClickedItem == 1) {
                     foreach (Grid pageChild in FindVisualChildren<Grid>(pnlPages)) {
-                        if ((pageChild.Tag != null)) {
-                            if ((pageChild.Tag.ToString() == activePageTag)) pageChild.Children.Remove(image);
+                        if (pageChild.Tag != null) {
+                            if (pageChild.Tag.ToString() == activePageTag) pageChild.Children.Remove(image);
                         }
                     }
                     itemName = image.Name;
@@ -679,8 +679,8 @@ namespace DigitalSignage {
                 //wrap panel
                 if (lastClickedItem == 2) {
                     foreach (Grid pageChild in FindVisualChildren<Grid>(pnlPages)) {
-                        if ((pageChild.Tag != null)) {
-                            if ((pageChild.Tag.ToString() == activePageTag)) pageChild.Children.Remove(wrapPanel);
+                        if (pageChild.Tag != null) {
+                            if (pageChild.Tag.ToString() == activePageTag) pageChild.Children.Remove(wrapPanel);
                         }
                     }
                     itemName = wrapPanel.Name;
@@ -688,8 +688,8 @@ namespace DigitalSignage {
                 //rectangle
                 if (lastClickedItem == 3) {
                     foreach (Grid pageChild in FindVisualChildren<Grid>(pnlPages)) {
-                        if ((pageChild.Tag != null)) {
-                            if ((pageChild.Tag.ToString() == activePageTag)) pageChild.Children.Remove(rect);
+                        if (pageChild.Tag != null) {
+                            if (pageChild.Tag.ToString() == activePageTag) pageChild.Children.Remove(rect);
                         }
                     }
                     itemName = rect.Name;
@@ -697,8 +697,8 @@ namespace DigitalSignage {
                 //webPage
                 if (lastClickedItem == 4) {
                     foreach (Grid pageChild in FindVisualChildren<Grid>(pnlPages)) {
-                        if ((pageChild.Tag != null)) {
-                            if ((pageChild.Tag.ToString() == activePageTag)) {
+                        if (pageChild.Tag != null) {
+                            if (pageChild.Tag.ToString() == activePageTag) {
                                 //dispose webbrowser if deleted
                                 foreach (WebBrowser web in FindVisualChildren<WebBrowser>(border)) {
                                     web.Dispose();
@@ -712,8 +712,8 @@ namespace DigitalSignage {
                 //map
                 if (lastClickedItem == 5) {
                     foreach (Grid pageChild in FindVisualChildren<Grid>(pnlPages)) {
-                        if ((pageChild.Tag != null)) {
-                            if ((pageChild.Tag.ToString() == activePageTag)) pageChild.Children.Remove(map);
+                        if (pageChild.Tag != null) {
+                            if (pageChild.Tag.ToString() == activePageTag) pageChild.Children.Remove(map);
                         }
                     }
                     itemName = map.Name;
